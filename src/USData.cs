@@ -880,7 +880,7 @@ public class USData : MonoBehaviour {
         if (Application.platform == RuntimePlatform.Android) {
             var url = server + prefix + "fbproducts/applinks";
             Debug.Log("FBInvite with app links url " + url);
-            FB.Mobile.AppInvite(new System.Uri("https://fb.me/YOUR_APP_LINK_ID"), new System.Uri(staticContent + "sharing /" + GetValue("lang") + "/ShareGame.png"), delegate (IAppInviteResult result) {
+            FB.Mobile.AppInvite(new System.Uri("https://fb.me/YOUR_APP_LINK_ID"), new System.Uri(staticContent + "sharing/" + GetValue("lang") + "/ShareGame.png"), delegate (IAppInviteResult result) {
                 if (result.Error == null && !result.Cancelled) {
                     IncrCounter("appInvite");
                     CompleteCallToAction("FB_ANDROID_APP_INVITE"); 

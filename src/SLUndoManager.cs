@@ -1,0 +1,37 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+/// <summary>
+/// Keeps the moves of the current deal; Undo takes the last one back.
+/// </summary>
+public class SLUndoManager : MonoBehaviour {
+	public static SLUndoManager instance;
+	private Stack<SLUndo> undos = new Stack<SLUndo>();
+
+	void Awake(){
+		if (instance == null)
+			instance = this;
+	}
+
+	public void Reset(){
+		undos.Clear();
+	}
+
+	public void Push(SLUndo undo){
+		undos.Push(undo);
+	}
+
+	/// <summary>
+	/// Puts the card back on the container it came from, face down when that is the stack; the move
+	/// back is not itself recorded.
+	/// </summary>
+	public void Undo(){
+		if (undos.Count == 0) return;
+		SLUndo undo = undos.Pop();
+		undo.card.dc.RemoveCard(undo.card);
+		if (undo.from.tag == "Stack")
+			undo.card.card.FlipDown();
+		undo.from.PushCard(undo.card, false);
+		USEventManager.TriggerEvent("Undo");
+	}
+}

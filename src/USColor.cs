@@ -1,0 +1,4 @@
+public enum USColor {
+	Black,
+	Red
+}

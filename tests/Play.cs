@@ -1,0 +1,72 @@
+using Microsoft.AspNetCore.Builder;
+using UnityEngine;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Starts the game as example/ does, against one server stand-in for the whole run, with fresh
+/// preferences unless a data folder is given; collects the log.
+/// </summary>
+public static class Play {
+	static WebApplication server;
+	public static List<string> log = new();
+
+	public static string Server {
+		get {
+			server ??= GameServer.Start("http://127.0.0.1:0");
+			return server.Urls.First();
+		}
+	}
+
+	public static string NewData() { return Directory.CreateTempSubdirectory("klondike-test").FullName; }
+
+	public static Game Start(RuntimePlatform platform = RuntimePlatform.Android, string data = null, string url = null) {
+		log = new();
+		Engine.log = line => { lock (log) log.Add(line); };
+		return Game.Start(url ?? Server, data ?? NewData(), platform);
+	}
+
+	public static bool Logged(string text) { lock (log) return log.Any(l => l.Contains(text)); }
+	public static string[] Errors() { lock (log) return log.Where(l => l.StartsWith("Error:")).ToArray(); }
+
+	/// <summary>Started, registered and logged in as a guest.</summary>
+	public static Game LoggedIn(RuntimePlatform platform = RuntimePlatform.Android, string data = null) {
+		Game game = Start(platform, data);
+		Assert.True(game.Until(() => Logged("Got player initialdata") && USData.instance.themes.Count == 3), "registered");
+		game.Do("click guest button");
+		Assert.True(game.Until(() => Logged("Set user firebase response")), "logged in");
+		return game;
+	}
+
+	/// <summary>Logged in, the free theme picked and the deal done.</summary>
+	public static Game Dealt(RuntimePlatform platform = RuntimePlatform.Android, string data = null) {
+		Game game = LoggedIn(platform, data);
+		game.Do("click theme 1");
+		Assert.True(game.Until(() => !USManager.instance.dealing), "dealt");
+		game.Advance(0.5f);
+		return game;
+	}
+
+	public static USAnimatableCard Card(string name) {
+		int value = Array.IndexOf(USConstants.USSymbol, name.Substring(0, name.Length - 1));
+		int face = "HSDC".IndexOf(name[^1]);
+		return USManager.instance.faceValueLookup[face + ":" + value];
+	}
+
+	/// <summary>Lays cards on a pile, bottom first; "#" marks a face-down card.</summary>
+	public static void Lay(string pile, params string[] cards) {
+		USDynamicContainer dc = Game.Pile(pile);
+		dc.RemoveAllCards();
+		foreach (string name in cards) {
+			USAnimatableCard card = Card(name.TrimStart('#'));
+			if (card.dc != null && card.dc != dc) Game.Cards(card.dc).Remove(card);
+			Transform above = card.transform.Find("Animatable Card");
+			if (above != null) above.SetParent(USLayout.instance.sceneRoot.transform);
+			card.card.faceDown = name.StartsWith("#");
+			dc.DealCard(card);
+		}
+		dc.UpdateCards(false);
+	}
+
+	public static string Show(string pile) { return string.Join(" ", Game.Cards(Game.Pile(pile)).Select(Game.Face)); }
+}
