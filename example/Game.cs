@@ -102,6 +102,7 @@ public class Game {
 	}
 
 	void Tap(GameObject target) {
+		if (!target.activeInHierarchy) return;
 		Engine.Send(target, "OnMouseDown");
 		Frame();
 		Engine.Send(target, "OnMouseUp");

@@ -47,6 +47,13 @@ public static class Play {
 		return game;
 	}
 
+	/// <summary>Opens the settings, clicks a toggle, closes them.</summary>
+	public static void Toggle(Game game, string toggle) {
+		game.Do("click settings button");
+		game.Do("click " + toggle);
+		game.Do("click close settings");
+	}
+
 	public static USAnimatableCard Card(string name) {
 		int value = Array.IndexOf(USConstants.USSymbol, name.Substring(0, name.Length - 1));
 		int face = "HSDC".IndexOf(name[^1]);
@@ -66,6 +73,21 @@ public static class Play {
 			dc.DealCard(card);
 		}
 		dc.UpdateCards(false);
+	}
+
+	/// <summary>Empties every pile, then lays each "pile: cards" line, and lets the cards settle.</summary>
+	public static void Table(Game game, params string[] piles) {
+		foreach (USDynamicContainer dc in USLayout.instance.allContainers) Lay(dc.name);
+		foreach (string line in piles) {
+			string[] parts = line.Split(':');
+			Lay(parts[0], parts[1].Split(' ', StringSplitOptions.RemoveEmptyEntries));
+		}
+		game.Advance(0.3f);
+	}
+
+	/// <summary>Ace up to the given rank of a suit, e.g. Run("Q", 'H').</summary>
+	public static string Run(string top, char suit) {
+		return string.Join(" ", USConstants.USSymbol.Take(Array.IndexOf(USConstants.USSymbol, top) + 1).Select(v => v + suit));
 	}
 
 	public static string Show(string pile) { return string.Join(" ", Game.Cards(Game.Pile(pile)).Select(Game.Face)); }
