@@ -90,5 +90,14 @@ public static class Play {
 		return string.Join(" ", USConstants.USSymbol.Take(Array.IndexOf(USConstants.USSymbol, top) + 1).Select(v => v + suit));
 	}
 
+	/// <summary>A won deal sent to the server as the user, as USData.SendScore sends it.</summary>
+	public static void SendScore(string server, string shuffle) {
+		HttpRequestMessage put = new HttpRequestMessage(HttpMethod.Put, server + "/sl/api/users/" + USData.instance.GetValue("userId") + "/scores") {
+			Content = new StringContent("{\"score\":10,\"moves\":90,\"time\":100,\"shuffle\":\"" + shuffle + "\"}")
+		};
+		put.Headers.Add("X-Client-Token", USData.instance.GetValue("jwtToken"));
+		Assert.True(new HttpClient().Send(put).IsSuccessStatusCode);
+	}
+
 	public static string Show(string pile) { return string.Join(" ", Game.Cards(Game.Pile(pile)).Select(Game.Face)); }
 }

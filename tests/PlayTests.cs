@@ -1,4 +1,3 @@
-using System.Net.Http;
 using UnityEngine;
 
 /// <summary>Playing: draw, moves, taps, recycle, undo, auto-finish, win and restart.</summary>
@@ -149,11 +148,7 @@ public class PlayTests {
 		Assert.Single(Game.Cards(Game.Pile("pile0")));
 
 		string[] shuffle = Manager.allCards.Select(c => (int)c.card.face + ":" + (int)c.card.value).Reverse().ToArray();
-		HttpRequestMessage put = new HttpRequestMessage(HttpMethod.Put, server + "/sl/api/users/" + USData.instance.GetValue("userId") + "/scores") {
-			Content = new StringContent("{\"score\":10,\"moves\":90,\"time\":100,\"shuffle\":\"" + string.Join(",", shuffle) + "\"}")
-		};
-		put.Headers.Add("X-Client-Token", USData.instance.GetValue("jwtToken"));
-		Assert.True(new HttpClient().Send(put).IsSuccessStatusCode);
+		Play.SendScore(server, string.Join(",", shuffle));
 		game.Do("click restart button");
 		Assert.True(game.Until(() => Play.Logged("Shuffling winning shuffle") && !Manager.dealing));
 		Assert.Equal(shuffle, Manager.allCards.Select(c => (int)c.card.face + ":" + (int)c.card.value));
