@@ -1,3 +1,4 @@
+using Facebook.Unity;
 using Microsoft.AspNetCore.Builder;
 using UnityEngine;
 
@@ -22,6 +23,9 @@ public static class Play {
 
 	public static Game Start(RuntimePlatform platform = RuntimePlatform.Android, string data = null, string url = null) {
 		log = new();
+		FB.standInUserId = Guid.NewGuid().ToString("N");
+		FB.standInCancelsLogin = false;
+		FB.Canvas.completesPayments = false;
 		Engine.log = line => { lock (log) log.Add(line); };
 		return Game.Start(url ?? Server, data ?? NewData(), platform);
 	}
@@ -97,6 +101,13 @@ public static class Play {
 		};
 		put.Headers.Add("X-Client-Token", USData.instance.GetValue("jwtToken"));
 		Assert.True(new HttpClient().Send(put).IsSuccessStatusCode);
+	}
+
+	/// <summary>Counts one more of a counter for the user, returning the server's count.</summary>
+	public static int Count(string type) {
+		HttpRequestMessage get = new HttpRequestMessage(HttpMethod.Get, Server + "/sl/api/users/" + USData.instance.GetValue("userId") + "/counters?type=" + Application.platform + "." + type);
+		get.Headers.Add("X-Client-Token", USData.instance.GetValue("jwtToken"));
+		return int.Parse(new HttpClient().Send(get).Content.ReadAsStringAsync().Result);
 	}
 
 	public static string Show(string pile) { return string.Join(" ", Game.Cards(Game.Pile(pile)).Select(Game.Face)); }

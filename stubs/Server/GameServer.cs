@@ -15,7 +15,8 @@ using Microsoft.Extensions.Logging;
 public static class GameServer {
 	class User {
 		public int id;
-		public string token = Guid.NewGuid().ToString("N"), nickname, lang = "", difficulty = "easy", fbUserId = "", firstName = "", lastName = "", firebase;
+		public HashSet<string> tokens = new() { Guid.NewGuid().ToString("N") };
+		public string nickname, lang = "", difficulty = "easy", fbUserId = "", firstName = "", lastName = "", firebase;
 		public int coins, xp, level = 1, levelUpProgress;
 		public List<JsonObject> scores = new();
 		public HashSet<int> themes = new();
@@ -64,16 +65,18 @@ public static class GameServer {
 			User u = new() { id = users.Count + 1, coins = (int)data["startCoins"] };
 			u.nickname = "Player" + u.id;
 			users[u.id.ToString()] = u;
-			return Results.Json(new { userId = u.id, jwtToken = u.token });
+			return Results.Json(new { userId = u.id, jwtToken = u.tokens.First() });
 		});
 		app.MapGet("/sl/api/public/winningshuffles/random", (bool easiest) => {
 			if (shuffles.Count == 0) return Results.Text("");
 			return Results.Json(easiest ? shuffles.OrderBy(s => (int)s["moves"]).First() : shuffles[Random.Shared.Next(shuffles.Count)]);
 		});
-		app.MapGet("/sl/api/login/fb", (string fbToken, string userId) => {
+		// The Facebook login proves who calls: the caller's token also serves the user linked to the account.
+		app.MapGet("/sl/api/login/fb", (string fbToken, string userId, HttpRequest r) => {
 			int id;
 			if (!fbLinks.TryGetValue(fbToken, out id)) fbLinks[fbToken] = id = int.Parse(userId);
 			User u = Get(id.ToString());
+			u.tokens.Add(r.Headers["X-Client-Token"]);
 			u.fbUserId = fbToken.Substring(fbToken.LastIndexOf('-') + 1);
 			u.firstName = "Facebook";
 			u.lastName = "User " + u.fbUserId;
@@ -102,7 +105,7 @@ public static class GameServer {
 		user.AddEndpointFilter(async (ctx, next) => {
 			HttpContext http = ctx.HttpContext;
 			User u = Get((string)http.Request.RouteValues["id"]);
-			if (u != null && http.Request.Headers["X-Client-Token"] != u.token) {
+			if (u != null && !u.tokens.Contains(http.Request.Headers["X-Client-Token"])) {
 				http.Response.Headers["X-Error"] = "INVALID_TOKEN";
 				return Results.StatusCode(401);
 			}
