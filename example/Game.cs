@@ -63,9 +63,11 @@ public class Game {
 			return "";
 		case "click":
 			Click(rest);
+			Frame();
 			return "";
 		case "type":
 			Found<InputField>(a[1]).text = string.Join(" ", a.Skip(2));
+			Frame();
 			return "";
 		case "wait":
 			Advance(float.Parse(a[1], System.Globalization.CultureInfo.InvariantCulture));

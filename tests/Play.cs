@@ -30,7 +30,8 @@ public static class Play {
 		return Game.Start(url ?? Server, data ?? NewData(), platform);
 	}
 
-	public static bool Logged(string text) { lock (log) return log.Any(l => l.Contains(text)); }
+	public static bool Logged(string text) { return Log(text).Any(); }
+	public static string[] Log(string text) { lock (log) return log.Where(l => l.Contains(text)).ToArray(); }
 	public static string[] Errors() { lock (log) return log.Where(l => l.StartsWith("Error:")).ToArray(); }
 
 	/// <summary>Started, registered and logged in as a guest.</summary>

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 
 /// <summary>The adventure window's themes: locks, images, challenges, buying and loading.</summary>
 public class ThemeTests {
@@ -59,8 +58,8 @@ public class ThemeTests {
 	public void OnWebGLTheThemeIsDownloadedWithItsProgressThenDealt() {
 		Game game = Themes(RuntimePlatform.WebGLPlayer);
 		game.Do("click theme 1");
-		Assert.Equal("0%", GameObject.Find("Loading Text").GetComponent<Text>().text);
 		Assert.True(game.Until(() => Play.Logged("100% complete") && USManager.instance.dealt && !USManager.instance.dealing));
+		Assert.True(Play.Logged("[Classic] 0% complete"));
 		Assert.False(USManager.instance.uiAdventureWindow.activeSelf);
 		Assert.Equal("Classic", SceneManager.GetActiveScene().name);
 		Assert.Equal(23, Game.Cards(Game.Pile("stack")).Count);
