@@ -56,4 +56,12 @@ public class ServerTests {
 		Assert.Contains("errorHeader=INVALID_TOKEN", Play.Errors().First(e => e.Contains("/initialdata")));
 		Assert.Contains("401", Play.Errors().First(e => e.Contains("/initialdata")));
 	}
+
+	[Fact]
+	public void WithTheServerDownTheErrorHandlerLogsTheFailedCalls() {
+		Game game = Play.Start(url: "http://127.0.0.1:9");
+		Assert.True(game.Until(() => Play.Errors().Any(e => e.Contains("/serverinfo"))));
+		game.Advance(1);
+		Assert.DoesNotContain(Play.log, l => l.Contains("Exception"));
+	}
 }
