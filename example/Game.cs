@@ -23,6 +23,9 @@ public class Game {
 		FB.standInRestart();
 		Application.platform = platform;
 		Application.persistentDataPath = dataPath;
+		Screen.width = 1080;
+		Screen.height = 1920;
+		Screen.orientation = ScreenOrientation.Portrait;
 		Engine.Reset();
 		Engine.LoadScene(() => Scene.Build(server));
 		return new Game();

@@ -148,10 +148,12 @@ namespace UnityEngine {
 			GameObject g = o as GameObject;
 			Component c = o as Component;
 			if (g != null) {
-				foreach (GameObject child in g.Tree().Skip(1).ToArray()) Kill(child);
-				foreach (Component part in g.components) part.destroyed = true;
+				foreach (GameObject part in g.Tree().ToArray()) {
+					foreach (Component component in part.components) component.destroyed = true;
+					part.destroyed = true;
+					objects.Remove(part);
+				}
 				g.transform.SetParent(null, false);
-				objects.Remove(g);
 			} else if (c != null) {
 				c.gameObject.components.Remove(c);
 			}

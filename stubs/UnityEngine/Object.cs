@@ -20,7 +20,6 @@ namespace UnityEngine {
 		public override string ToString() { return name + " (" + GetType().Name + ")"; }
 
 		public static void Destroy(Object obj) { Engine.destroyQueue.Add(obj); }
-		public static void Destroy(Object obj, float t) { Destroy(obj); }
 		public static T Instantiate<T>(T original) where T : Object { return (T)Engine.Clone(original); }
 		public static Object FindObjectOfType(Type type) { return Engine.Find(type).FirstOrDefault(); }
 		public static Object[] FindObjectsOfType(Type type) {
@@ -71,8 +70,6 @@ namespace UnityEngine {
 			for (Transform t = transform; t != null; t = t.parent) found.AddRange(t.gameObject.components.OfType<T>());
 			return found.ToArray();
 		}
-		public bool CompareTag(string t) { return tag == t; }
-
 		internal IEnumerable<GameObject> Tree() {
 			yield return this;
 			foreach (Transform child in transform.children.ToArray())
@@ -124,7 +121,6 @@ namespace UnityEngine {
 		public Vector3 eulerAngles;
 
 		public Transform parent { get { return parentTransform; } set { SetParent(value, true); } }
-		public int childCount { get { return children.Count; } }
 
 		public Vector3 position {
 			get { return parentTransform == null ? localPosition : parentTransform.position + localPosition; }
@@ -141,7 +137,6 @@ namespace UnityEngine {
 		}
 
 		public Transform Find(string childName) { return children.FirstOrDefault(c => c.name == childName); }
-		public Transform GetChild(int index) { return children[index]; }
 
 		public void LookAt(Transform target) {
 			Vector3 d = target.position - position;

@@ -31,7 +31,6 @@ namespace UnityEngine {
 
 	public static class Debug {
 		public static void Log(object message) { Engine.log(Convert.ToString(message)); }
-		public static void LogWarning(object message) { Engine.log("Warning: " + message); }
 		public static void LogError(object message) { Engine.log("Error: " + message); }
 		public static void LogException(Exception exception) { LogError(exception); }
 	}
