@@ -8,7 +8,7 @@ public class ThemeTests {
 
 	static Game Themes(RuntimePlatform platform, string data = null) {
 		Game game = Play.Start(platform, data);
-		Assert.True(game.Until(() => Play.Logged("Got player initialdata") && (Play.Logged("previews/3_icon.png saved to cache") || Play.Logged("previews/3_icon.png loaded from cache"))));
+		Assert.True(game.Until(() => Play.Logged("Got player initialdata") && Play.Log(" saved to cache").Length + Play.Log(" loaded from cache").Length == 6));
 		return game;
 	}
 
