@@ -49,10 +49,11 @@ public class ServicesTests {
 	[Fact]
 	public void SharingAndInvitingAreCountedAndTheInviteCompletesItsCallToAction() {
 		Game game = Play.LoggedIn();
+		int sent = Play.Log("Sent metric").Length;
 		USData.instance.FBShareGame();
 		USData.instance.FBShareStats();
 		USData.instance.FBInvite(true);
-		Assert.True(game.Until(() => USData.instance.CompletedCallToAction("FB_ANDROID_APP_INVITE")));
+		Assert.True(game.Until(() => USData.instance.CompletedCallToAction("FB_ANDROID_APP_INVITE") && Play.Log("Sent metric").Length == sent + 2));
 		Assert.True(Play.Logged("Sharing link My Solitaire stats"));
 		Assert.Equal(2, Play.Count("shareGame"));
 		Assert.Equal(2, Play.Count("appInvite"));
@@ -91,8 +92,9 @@ public class ServicesTests {
 		Game game = Play.Dealt();
 		FieldInfo lastShown = typeof(USManager).GetField("lastShownAddTime", BindingFlags.Instance | BindingFlags.NonPublic);
 		lastShown.SetValue(USManager.instance, USManager.instance.getSecondsSinceEpoch() - 61);
+		int sent = Play.Log("Sent metric").Length;
 		game.Do("click restart button");
-		Assert.True(game.Until(() => Play.Logged("Advertisement shown")));
+		Assert.True(game.Until(() => Play.Logged("Advertisement shown") && Play.Log("Sent metric").Length == sent + 2));
 		Assert.Equal(2, Play.Count("showAd"));
 
 		game = FacebookLogin(Play.NewData(), Guid.NewGuid().ToString("N"));
