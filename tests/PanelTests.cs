@@ -3,20 +3,18 @@ using UnityEngine.UI;
 
 /// <summary>Stats, leaderboard, nickname, difficulty, call to action, bound texts, sounds, scenery and preferences.</summary>
 public class PanelTests {
-	static string Deck { get { return string.Join(",", Enumerable.Range(0, 52).Select(i => i / 13 + ":" + i % 13)); } }
-
 	[Fact]
 	public void StatsShowARowPerTopScoreInAlternatingColoursReplacingTheOldRows() {
 		Game game = Play.LoggedIn();
-		Play.SendScore(Play.Server, Deck);
-		Play.SendScore(Play.Server, Deck);
+		Play.SendScore(Play.Server, Play.Deck);
+		Play.SendScore(Play.Server, Play.Deck);
 		game.Do("click stats button");
 		Assert.True(game.Until(() => USStats.instance.GetComponentsInChildren<SLScoreEntry>().Length == 2));
 		SLScoreEntry[] rows = USStats.instance.GetComponentsInChildren<SLScoreEntry>();
 		Assert.Equal(("510", "90", "1:40"), (rows[0].scoreText.text, rows[0].movesText.text, rows[0].timeText.text));
 		Assert.NotEqual(rows[0].GetComponent<Image>().color, rows[1].GetComponent<Image>().color);
 
-		Play.SendScore(Play.Server, Deck);
+		Play.SendScore(Play.Server, Play.Deck);
 		USData.instance.GetTopScores();
 		Assert.True(game.Until(() => USStats.instance.GetComponentsInChildren<SLScoreEntry>().Length == 3));
 	}
@@ -24,7 +22,7 @@ public class PanelTests {
 	[Fact]
 	public void TheLeaderboardShowsItsSpinnerThenARowPerEntry() {
 		Game game = Play.LoggedIn();
-		Play.SendScore(Play.Server, Deck);
+		Play.SendScore(Play.Server, Play.Deck);
 		game.Do("click stats button");
 		game.Do("click leaderboard button");
 		Image spinner = USLeaderboard.instance.loadingImage;

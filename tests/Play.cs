@@ -95,6 +95,9 @@ public static class Play {
 		return string.Join(" ", USConstants.USSymbol.Take(Array.IndexOf(USConstants.USSymbol, top) + 1).Select(v => v + suit));
 	}
 
+	/// <summary>The whole deck in suit and rank order, as a shuffle string.</summary>
+	public static string Deck { get { return string.Join(",", Enumerable.Range(0, 52).Select(i => i / 13 + ":" + i % 13)); } }
+
 	/// <summary>A won deal sent to the server as the user, as USData.SendScore sends it.</summary>
 	public static void SendScore(string server, string shuffle) {
 		HttpRequestMessage put = new HttpRequestMessage(HttpMethod.Put, server + "/sl/api/users/" + USData.instance.GetValue("userId") + "/scores") {

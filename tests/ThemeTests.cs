@@ -86,7 +86,7 @@ public class ThemeTests {
 	public void CompletedChallengesFromTheServerUnlockTheirThemes() {
 		Game game = Themes(RuntimePlatform.Android);
 		Assert.True(Locked(3));
-		Play.SendScore(Play.Server, string.Join(",", Enumerable.Range(0, 52).Select(i => i / 13 + ":" + i % 13)));
+		Play.SendScore(Play.Server, Play.Deck);
 		game.Do("click theme 3");
 		game.Do("click refresh challenges");
 		Assert.True(game.Until(() => !Locked(3)));
