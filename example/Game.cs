@@ -140,10 +140,14 @@ public class Game {
 			toggle.isOn = !toggle.isOn;
 			return;
 		}
-		Button button = Object.FindObjectsOfType(typeof(Button)).Cast<Button>().FirstOrDefault(b => Name(b.name) == Name(name)
-			|| b.GetComponentInChildren<Text>() != null && Name(b.GetComponentInChildren<Text>().text ?? "") == Name(name));
+		Button button = Object.FindObjectsOfType(typeof(Button)).Cast<Button>().FirstOrDefault(b => Name(b.name) == Name(name) || Name(Label(b)) == Name(name));
 		if (button == null) throw new ArgumentException("No active button or toggle " + name);
 		if (button.interactable) button.onClick.Invoke();
+	}
+
+	static string Label(Button button) {
+		Text label = button.GetComponentInChildren<Text>();
+		return label == null ? "" : label.text ?? "";
 	}
 
 	public static string Face(USAnimatableCard card) {
