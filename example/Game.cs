@@ -160,6 +160,7 @@ public class Game {
 			screen.AppendLine(Name(pile.name) + ": " + string.Join(" ", Cards(pile).Select(Face)));
 		USManager manager = USManager.instance;
 		screen.AppendLine("score " + manager.lblScore.text + "  moves " + manager.lblMoves.text + "  time " + manager.lblTimer.text);
+		screen.AppendLine("message: " + Found<Text>("Message").text);
 		IEnumerable<Transform> windows = Scene.canvas.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf);
 		screen.AppendLine("windows: " + string.Join(", ", windows.Select(t => t.name)));
 		return screen.ToString();

@@ -65,6 +65,7 @@ public static class Scene {
 		manager.lblMoves = Add<Text>(hud, "Moves");
 		manager.lblTimer = Add<Text>(hud, "Timer");
 		foreach (string key in new[] { "coins", "level", "userDisplayName", "bestScore" }) Add<Text>(hud, key).gameObject.AddComponent<USDataAware>().key = key;
+		Add<Text>(hud, "Message").gameObject.AddComponent<USMessageAware>();
 		Button(hud, "Restart Button", manager.Restart).gameObject.AddComponent<SLButtonRestart>();
 		Button(hud, "Settings Button", () => manager.ShowSettings(true));
 		Button(hud, "Stats Button", () => manager.ShowStats(true));
@@ -87,9 +88,10 @@ public static class Scene {
 		Label(Button(data.uiLoginWindow, "Guest Button", data.GuestLogin).gameObject, "Guest Label", "gui.login.guest");
 		Label(Button(data.uiLoginWindow, "Facebook Button", data.FBLogin).gameObject, "Facebook Label", "gui.login.facebook");
 
-		manager.uiThemeWindow = data.uiThemeWindow = Go("Theme Window", canvas);
+		// One window is both the theme window and the adventure window: picking a theme hides it on
+		// every platform, and the themes button opens it again.
+		manager.uiThemeWindow = data.uiThemeWindow = manager.uiAdventureWindow = Go("Adventure Window", canvas);
 		Label(data.uiThemeWindow, "Themes Title", "gui.themes");
-		manager.uiAdventureWindow = Go("Adventure Window", data.uiThemeWindow);
 		SLAdventure adventure = manager.uiAdventureWindow.AddComponent<SLAdventure>();
 		adventure.loader = Go("Adventure Loader", manager.uiAdventureWindow, false);
 		adventure.loadingText = Add<Text>(manager.uiAdventureWindow, "Loading Text", false);

@@ -14,6 +14,12 @@ public class SLChallengeWindow : MonoBehaviour {
 
 	public void Show()
 	{
+		gameObject.SetActive(true);
+	}
+
+	// Written each frame, so challenges that a refresh brings back done show at once.
+	void Update()
+	{
 		string lines = string.Empty;
 		foreach (Challenge c in this.theme.challenges)
 		{
@@ -21,7 +27,6 @@ public class SLChallengeWindow : MonoBehaviour {
 			lines += (done ? "[x] " : "[ ] ") + c.description + "\n";
 		}
 		challengesText.text = lines;
-		gameObject.SetActive(true);
 	}
 
 }

@@ -28,6 +28,9 @@ public class SLUndoManager : MonoBehaviour {
 	public void Undo(){
 		if (undos.Count == 0) return;
 		SLUndo undo = undos.Pop();
+		// A card going back from a foundation to the waste raises no event to count it off.
+		if (undo.card.dc.tag == "Foundation" && undo.from.tag == "Waste")
+			USManager.instance.numCardsOnFoundation--;
 		undo.card.dc.RemoveCard(undo.card);
 		if (undo.from.tag == "Stack")
 			undo.card.card.FlipDown();

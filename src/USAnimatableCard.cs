@@ -134,6 +134,13 @@ public class USAnimatableCard : MonoBehaviour {
 		if (card.faceDown && dc.tag == "Stack") {
 			// card is in the Stack pile
 
+			// cards of an earlier draw still on their way to the waste hang under this card:
+			// they go first, the one drawn first (the deepest) first
+			USAnimatableCard[] drawing = GetComponentsInChildren<USAnimatableCard>();
+			for (int i = drawing.Length - 1; i > 0; i--) {
+				USLayout.instance.waste.PushCard(drawing[i], true);
+			}
+
 			// only allow "dragging" card microanimations by
 			// removing cards and manually animating
 			List<USAnimatableCard> cardsToPush = new List<USAnimatableCard>();
@@ -171,6 +178,8 @@ public class USAnimatableCard : MonoBehaviour {
 	 */
 	private IEnumerator PushToWaste(List<USAnimatableCard> cardsToPush) {
 		foreach (var cardToPush in cardsToPush) {
+			// a later draw may have pushed it already
+			if (cardToPush.dc == USLayout.instance.waste) continue;
 			USLayout.instance.waste.PushCard(cardToPush, true);
 			// Each card starts its move 0.2 seconds after the previous one, which matches the
 			// default lerp duration.

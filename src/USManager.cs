@@ -299,8 +299,8 @@ public class USManager : MonoBehaviour {
 		// Time.time is scaled time, so Pause stops the clock.
 		playTime = Time.time - dealtTime;
 		string min = Mathf.Floor(playTime/60).ToString("00");
-		// Seconds are rounded by the "00" format, so 59.6 shows as "60".
-		string sec = (playTime %60).ToString("00");
+		// Whole seconds, so 59.6 shows as "59".
+		string sec = Mathf.Floor(playTime %60).ToString("00");
 		// Reads 00:00 while dealing, since dealtTime is only set when the deal completes.
 		if (dealing || dealt == false){
 			min = "00";
@@ -354,7 +354,7 @@ public class USManager : MonoBehaviour {
 	}
 	void OnRecycleWaste(){
 		//extra 100 recycle points only for single card
-		if (numDealCards == 1){
+		if (!USSettings.instance.threeCard){
 			score -= 100;
 			if (score < 0) score = 0;
 		}
@@ -404,8 +404,8 @@ public class USManager : MonoBehaviour {
 		StartCoroutine(AutoPushToFoundationsCR());
 	}
 	/// <summary>
-	/// Repeats until no tableau column has cards. A column whose top card no foundation accepts
-	/// keeps the loop going with no yield.
+	/// Repeats until no tableau column has cards, a frame apart, so a card that is still being
+	/// moved off a column's top card is pushed on a later pass.
 	/// </summary>
 	IEnumerator AutoPushToFoundationsCR(){
 		Debug.Log("Auto pushing to foundations");
@@ -437,6 +437,7 @@ public class USManager : MonoBehaviour {
 					hasCardsLeft = true;
 				}
 			}
+			yield return null;
 		}while(hasCardsLeft == true);
 	}
 
@@ -468,6 +469,7 @@ public class USManager : MonoBehaviour {
 				if (dc == null) Debug.LogError("WYFFF");
 				dc.transform.position = pos;
 				container.DealCard(dc);
+				USEventManager.TriggerEvent("DealCard");
 			}
 
 			container.UpdateCards(false);

@@ -132,10 +132,13 @@ public class PanelTests {
 		Game game = Play.Dealt();
 		AudioSource sounds = USManager.instance.GetComponent<AudioSource>();
 		USAudioManager audio = USManager.instance.GetComponent<USAudioManager>();
-		foreach ((string e, AudioClip clip) in new[] { ("CardPlace", audio.cardPlace), ("RecycleWaste", audio.wasteToStack), ("CardFlip", audio.cardFlip), ("DealCard", audio.cardDeal), ("DealCards", audio.cardsDeal) }) {
+		foreach ((string e, AudioClip clip) in new[] { ("CardPlace", audio.cardPlace), ("RecycleWaste", audio.wasteToStack), ("CardFlip", audio.cardFlip), ("DealCards", audio.cardsDeal) }) {
 			USEventManager.TriggerEvent(e);
 			Assert.Same(clip, sounds.lastOneShot);
 		}
+		game.Do("click restart button");
+		Assert.True(game.Until(() => sounds.lastOneShot == audio.cardDeal), "the deal lays its cards out with their sound");
+		Assert.True(game.Until(() => !USManager.instance.dealing));
 		Play.Table(game, "stack: #QD", "pile0: AH");
 		game.Do("tap pile0");
 		USDynamicContainer hearts = Game.Pile("hearts");
@@ -177,5 +180,8 @@ public class PanelTests {
 		game.Do("click resume button");
 		game.Advance(3);
 		Assert.NotEqual(paused, USManager.instance.lblTimer.text);
+		USManager.instance.dealtTime = Time.time - 59.6f;
+		game.Frame();
+		Assert.Equal("00:59", USManager.instance.lblTimer.text);
 	}
 }

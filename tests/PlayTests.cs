@@ -16,18 +16,21 @@ public class PlayTests {
 	}
 
 	[Fact]
-	public void ThreeCardDrawMovesThreeCardsTheThirdOnTop() {
+	public void QuickThreeCardDrawsMoveThreeCardsEachInTheOrderDrawn() {
 		Game game = Play.Dealt();
 		Play.Toggle(game, "three card toggle");
 		Assert.True(game.Until(() => !Manager.dealing && Game.Cards(Game.Pile("waste")).Count == 3));
 		game.Advance(0.5f);
 		List<USAnimatableCard> stack = Game.Cards(Game.Pile("stack"));
-		USAnimatableCard[] drawn = { stack[^1], stack[^2], stack[^3] };
-		game.Do("tap stack");
+		USAnimatableCard[] drawn = Enumerable.Range(1, 9).Select(i => stack[^i]).ToArray();
+		for (int i = 0; i < 3; i++) game.Do("tap stack");
 		game.Advance(0.5f);
-		Assert.Equal(drawn, Game.Cards(Game.Pile("waste")).TakeLast(3));
+		List<USAnimatableCard> waste = Game.Cards(Game.Pile("waste"));
+		Assert.Equal(drawn, waste.Skip(3));
 		Assert.All(drawn, c => Assert.False(c.card.faceDown));
-		Assert.Equal(18, stack.Count);
+		Assert.All(Enumerable.Range(1, 11), i => Assert.Same(waste[i - 1].transform, waste[i].transform.parent));
+		Assert.Equal(12, stack.Count);
+		Assert.Empty(Play.Errors());
 	}
 
 	[Fact]
@@ -89,6 +92,13 @@ public class PlayTests {
 		Assert.Equal((50, 1), (Manager.score, Manager.moves));
 		game.Do("tap stack");
 		Assert.Equal("3H", Play.Show("waste"));
+
+		Play.Toggle(game, "three card toggle");
+		Assert.True(game.Until(() => !Manager.dealing && Game.Cards(Game.Pile("waste")).Count == 3));
+		Play.Table(game, "waste: 3H 5C 9D");
+		Manager.score = 150;
+		game.Do("tap stack");
+		Assert.Equal((150, 1), (Manager.score, Manager.moves));
 	}
 
 	[Fact]
@@ -104,6 +114,13 @@ public class PlayTests {
 		Assert.Equal("8H", Play.Show("pile1"));
 		Assert.Equal("7S", Play.Show("waste"));
 		Assert.Equal(85, Manager.score);
+
+		Play.Table(game, "stack: #QD", "waste: AH");
+		Manager.numCardsOnFoundation = 0;
+		game.Do("tap waste");
+		Assert.Equal((1, "AH"), (Manager.numCardsOnFoundation, Play.Show("hearts")));
+		game.Do("click undo button");
+		Assert.Equal((0, "AH"), (Manager.numCardsOnFoundation, Play.Show("waste")));
 	}
 
 	[Fact]
@@ -116,6 +133,17 @@ public class PlayTests {
 		game.Advance(2);
 		Assert.Equal(52, Manager.numCardsOnFoundation);
 		Assert.All(Enumerable.Range(0, 7), i => Assert.Empty(Game.Cards(Game.Pile("pile" + i))));
+	}
+
+	[Fact]
+	public void TurningTheLastFaceDownCardByATapFinishesTheGameByItself() {
+		Game game = Play.Dealt();
+		Play.Table(game, "hearts: " + Play.Run("K", 'H'), "spades: " + Play.Run("K", 'S'), "diamonds: " + Play.Run("Q", 'D'), "clubs: " + Play.Run("Q", 'C'), "pile6: #KC KD");
+		Manager.numCardsOnFoundation = 50;
+		Assert.True(Task.Run(() => game.Do("tap pile6")).Wait(TimeSpan.FromSeconds(10)), "the tap returns");
+		game.Advance(1);
+		Assert.Equal(52, Manager.numCardsOnFoundation);
+		Assert.True(Manager.wonPanel.gameObject.activeSelf);
 	}
 
 	[Fact]

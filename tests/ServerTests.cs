@@ -3,9 +3,10 @@ using UnityEngine;
 /// <summary>The data jobs against the server stand-in: registration, the saved user, failed calls.</summary>
 public class ServerTests {
 	[Fact]
-	public void FirstStartRegistersAndStoresTheInitialDataThenALaterStartLoadsTheSameUser() {
-		string data = Play.NewData();
-		Game game = Play.Start(data: data);
+	public void FirstStartRegistersAndStoresTheInitialDataThenALaterStartOnANewServerWithTheSameStateLoadsTheSameUser() {
+		string data = Play.NewData(), state = Path.Combine(data, "server.json");
+		Microsoft.AspNetCore.Builder.WebApplication first = GameServer.Start("http://127.0.0.1:0", state);
+		Game game = Play.Start(data: data, url: first.Urls.First());
 		Assert.True(game.Until(() => Play.Logged("Got player initialdata")));
 		USData store = USData.instance;
 		string userId = store.GetValue("userId");
@@ -18,8 +19,9 @@ public class ServerTests {
 		Assert.True(store.uiLangWindow.activeSelf);
 		Assert.True(Play.Logged("Sent metric"));
 		PlayerPrefs.Save();
+		first.StopAsync().Wait();
 
-		game = Play.Start(data: data);
+		game = Play.Start(data: data, url: GameServer.Start("http://127.0.0.1:0", state).Urls.First());
 		Assert.True(game.Until(() => Play.Logged("Got player initialdata")));
 		Assert.False(Play.Logged("Registering new backend user"));
 		Assert.Equal(userId, USData.instance.GetValue("userId"));

@@ -63,13 +63,14 @@ public class ThemeTests {
 		Assert.False(USManager.instance.uiAdventureWindow.activeSelf);
 		Assert.Equal("Classic", SceneManager.GetActiveScene().name);
 		Assert.Equal(23, Game.Cards(Game.Pile("stack")).Count);
+		Assert.False(USData.instance.uiThemeWindow.activeSelf);
+		game.Do("click themes button");
+		Assert.NotNull(GameObject.Find("Theme 2"));
 	}
 
 	[Fact]
 	public void BuyingAThemeOwnsItWithEnoughCoinsElseOpensTheCoinWindow() {
 		Game game = Themes(RuntimePlatform.WindowsEditor);
-		List<object> errors = new();
-		USEventManager.StartListening("error", errors.Add);
 		game.Do("click theme 2");
 		game.Do("click buy theme button");
 		Assert.True(game.Until(() => !Locked(2)));
@@ -78,7 +79,7 @@ public class ThemeTests {
 		Button(3).OpenBuyThemeWindow();
 		game.Do("click buy theme button");
 		Assert.True(game.Until(() => USData.instance.uiBuyWindow.activeSelf));
-		Assert.Equal(new object[] { "You do not have enough coins for this theme" }, errors);
+		Assert.Contains("message: You do not have enough coins for this theme", game.Do("show"));
 		Assert.Equal("20", USData.instance.GetValue("coins"));
 	}
 
@@ -91,6 +92,8 @@ public class ThemeTests {
 		game.Do("click refresh challenges");
 		Assert.True(game.Until(() => !Locked(3)));
 		Assert.Contains(1, USData.instance.completedChallenges);
+		game.Frame();
+		Assert.Equal("[x] Win a game\n", USManager.instance.uiChallengeWindow.challengesText.text);
 		game.Do("click close challenges");
 		game.Do("click theme 3");
 		Assert.True(game.Until(() => !USManager.instance.dealing));

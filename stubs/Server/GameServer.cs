@@ -1,7 +1,8 @@
 // Stand-in for the game server, which can't be had (not the real one): a small web service on
-// ASP.NET Core bound to 127.0.0.1, state in memory, answering what the game asks under /sl/api/.
-// Every answer is computed from what it was sent and what it stored; themes and server info come
-// from its own data file, data.json.
+// ASP.NET Core bound to 127.0.0.1, answering what the game asks under /sl/api/. Its state is kept
+// in memory and, when it is given a state file, read from that file and written back after each
+// request. Every answer is computed from what it was sent and what it stored; themes and server
+// info come from its own data file, data.json.
 using System.Net;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -30,14 +31,26 @@ public static class GameServer {
 		public bool used;
 	}
 
-	/// <summary>Starts the server on the URL (e.g. http://127.0.0.1:5080; port 0 picks a free one) and returns it running.</summary>
-	public static WebApplication Start(string url) {
+	class State {
+		public Dictionary<string, User> users = new();
+		public Dictionary<string, int> counters = new(), fbLinks = new();
+		public Dictionary<string, Purchase> purchases = new();
+		public List<JsonObject> shuffles = new();
+	}
+
+	/// <summary>
+	/// Starts the server on the URL (e.g. http://127.0.0.1:5080; port 0 picks a free one) and returns
+	/// it running; with a state file, it goes on from the state kept there.
+	/// </summary>
+	public static WebApplication Start(string url, string stateFile = null) {
 		JsonNode data = JsonNode.Parse(typeof(GameServer).Assembly.GetManifestResourceStream("data.json"));
 		JsonArray themes = data["themes"].AsArray();
-		Dictionary<string, User> users = new();
-		Dictionary<string, int> counters = new(), fbLinks = new();
-		Dictionary<string, Purchase> purchases = new();
-		List<JsonObject> shuffles = new();
+		JsonSerializerOptions json = new() { IncludeFields = true, IgnoreReadOnlyProperties = true };
+		State state = stateFile != null && File.Exists(stateFile) ? JsonSerializer.Deserialize<State>(File.ReadAllText(stateFile), json) : new();
+		Dictionary<string, User> users = state.users;
+		Dictionary<string, int> counters = state.counters, fbLinks = state.fbLinks;
+		Dictionary<string, Purchase> purchases = state.purchases;
+		List<JsonObject> shuffles = state.shuffles;
 		SemaphoreSlim gate = new(1);
 		byte[] blank = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAIAAAD91JpzAAAADklEQVR42mP4DwYMEAoAU7oL9YXEbhEAAAAASUVORK5CYII=");
 
@@ -51,11 +64,14 @@ public static class GameServer {
 		int[] Challenges(User u) => themes.SelectMany(t => t["challenges"].AsArray()).Where(c => Wins(u) >= (int)c["wins"]).Select(c => (int)c["id"]).ToArray();
 		async Task<string> Body(HttpRequest r) => await new StreamReader(r.Body).ReadToEndAsync();
 
-		// One request at a time; an empty user id (a call made before registration) is kept as "-".
+		// One request at a time, the state written after each; an empty user id (a call made before registration) is kept as "-".
 		app.Use(async (ctx, next) => {
 			ctx.Request.Path = ctx.Request.Path.Value.Replace("/users//", "/users/-/");
 			await gate.WaitAsync();
-			try { await next(ctx); } finally { gate.Release(); }
+			try {
+				await next(ctx);
+				if (stateFile != null) File.WriteAllText(stateFile, JsonSerializer.Serialize(state, json));
+			} finally { gate.Release(); }
 		});
 		app.UseRouting();
 

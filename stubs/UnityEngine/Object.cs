@@ -127,7 +127,10 @@ namespace UnityEngine {
 			set { localPosition = parentTransform == null ? value : value - parentTransform.position; }
 		}
 
+		/// <summary>As in Unity, the hierarchy stays a tree: a parent under this transform is refused.</summary>
 		public void SetParent(Transform newParent, bool worldPositionStays = true) {
+			for (Transform t = newParent; t != null; t = t.parentTransform)
+				if (t == this) { Debug.LogError("Can't parent " + name + " under itself or its children"); return; }
 			Vector3 world = position;
 			if (parentTransform != null) parentTransform.children.Remove(this);
 			parentTransform = newParent;
