@@ -97,7 +97,7 @@ public static class Scene {
 		adventure.loadingText = Add<Text>(manager.uiAdventureWindow, "Loading Text", false);
 		for (int id = 1; id <= 3; id++) {
 			SLAdventureButton themeButton = Add<SLAdventureButton>(manager.uiAdventureWindow, "Theme " + id);
-			themeButton.theme = new Theme { id = id };
+			themeButton.theme = new Theme { id = id, challenges = new Challenge[0] };
 			themeButton.button = Button(themeButton.gameObject, null, themeButton.PlayTheme);
 			themeButton.iconImage = Add<Image>(themeButton.gameObject, "Icon", false);
 			themeButton.lockImage = Add<Image>(themeButton.gameObject, "Lock");

@@ -30,6 +30,15 @@ public class SLAdventureButton : MonoBehaviour {
 		adventure = GameObject.Find("Adventure Window").GetComponent<SLAdventure>();
 	}
 
+	void OnDestroy() {
+		USEventManager.StopListening("LoadingLevel", OnLoadingLevel);
+		USEventManager.StopListening("LevelLoaded", OnLevelLoaded);
+		USEventManager.StopListening("DataChanged_OwnsTheme_" + this.theme.id, OnOwnsTheme);
+		foreach (Challenge c in this.theme.challenges) {
+			USEventManager.StopListening("DataChanged_CompletedChallenge_" + c.id, OnCompletedChallenge);
+		}
+	}
+
 	void OnLoadingLevel()
 	{
 		this.button.interactable = false;

@@ -35,6 +35,11 @@ public class SLBackgroundMusic : MonoBehaviour {
 		this.audioSource = this.GetComponent<AudioSource>();
 	}
 
+	void OnDestroy()
+	{
+		USEventManager.StopListening("ThemeChanged", OnThemeChanged);
+	}
+
 	void OnThemeChanged()
 	{
 		USTheme currentTheme = GameObject.Find("Theme").GetComponent<USTheme>();
@@ -43,6 +48,8 @@ public class SLBackgroundMusic : MonoBehaviour {
 
 	public void SetBackgroundMusic(AudioClip music)
 	{
+		// A fade still running from an earlier change stops, so only one coroutine sets the volume.
+		StopAllCoroutines();
 		StartCoroutine(FadeOutIn(music));
 	}
 
@@ -52,7 +59,6 @@ public class SLBackgroundMusic : MonoBehaviour {
 	/// </summary>
 	IEnumerator FadeOutIn(AudioClip music)
 	{
-		// Overlapping calls start more coroutines that change the same volume.
 		while (this.audioSource.volume > 0.0f)
 		{
 			this.audioSource.volume -= this.delta;

@@ -650,8 +650,7 @@ public class USData : MonoBehaviour {
 
     public void CheckAvailableUserNickname() {
         var nickname = uiNicknameInput.text;
-        // The nickname is put into the query string unescaped.
-        string url = string.Format("{0}{1}users/{2}/nicknameAvailable?nickname={3}", server, prefix, GetValue("userId"), nickname);
+        string url = string.Format("{0}{1}users/{2}/nicknameAvailable?nickname={3}", server, prefix, GetValue("userId"), UnityWebRequest.EscapeURL(nickname));
         Debug.Log("Testing available nickname: " + url);
         net.Send(UnityWebRequest.Get(url), delegate (DownloadHandler dh) {
             Debug.Log("Got available nickname test from server " + dh.text);

@@ -15,6 +15,10 @@ public class USDataAware : MonoBehaviour {
 		// matching.
 		USEventManager.StartListening("DataChanged_" + key, OnValueChanged);
 	}
+
+	void OnDestroy () {
+		USEventManager.StopListening("DataChanged_" + key, OnValueChanged);
+	}
 	
 
 	/// <summary>

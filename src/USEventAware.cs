@@ -13,6 +13,10 @@ public class USEventAware : MonoBehaviour
 		USEventManager.StartListening (eventName, OnEvent);
 	}
 
+	void OnDestroy(){
+		USEventManager.StopListening (eventName, OnEvent);
+	}
+
 	void OnEvent(){
 		action.Invoke ();
 	}

@@ -281,6 +281,9 @@ public class USLayout : USCameraAware
 
 		cardWidth = cellWidth;
 		cardHeight = cardWidth * USConstants.CARD_ASPECT_RATIO;
+		// The landscape's own leftover width; the portrait one would shift stack, waste and
+		// foundations away from the piles.
+		sidePadding = (width - (cardWidth * (cols + 4)));
 
 		float y0 = height;
 		for (int col = 0; col < cols; col++) {

@@ -21,6 +21,7 @@ public class USManager : MonoBehaviour {
 	public static USAnimatableCard draggingCard;
 	private int showAddInterval = 60; //seconds
 	private int lastShownAddTime;
+	private bool waitingForAd;
 
 	public bool dealt;
 	public bool dealing = true;
@@ -199,6 +200,8 @@ public class USManager : MonoBehaviour {
 				this.winningShuffle = winningShuffle; 
 				if (winningShuffle == null){
 					Shuffle(allCards);
+					// Cards that a stopped deal left in the deck go, so each card is dealt once.
+					deck.Clear();
 					foreach(USAnimatableCard animatableCard in allCards){
 						deck.Add(animatableCard);
 					}
@@ -222,6 +225,7 @@ public class USManager : MonoBehaviour {
 						sortedShuffle.Add(animatableCard);
 					}
 				
+					deck.Clear();
 					foreach(USAnimatableCard animatableCard in sortedShuffle){
 						deck.Add(animatableCard);
 					}
@@ -234,6 +238,7 @@ public class USManager : MonoBehaviour {
 			});
 		}else{
 			Shuffle(allCards);
+			deck.Clear();
 			foreach(USAnimatableCard animatableCard in allCards){
 				deck.Add(animatableCard);
 			}
@@ -278,6 +283,8 @@ public class USManager : MonoBehaviour {
 			dealing = true;
 			dealt = true;
 			USEventManager.TriggerEvent("DealCards");
+			// A deal still running from an earlier restart stops, so only the new one moves cards.
+			StopCoroutine("Deal");
 			StartCoroutine("Deal");
 		}
 
@@ -555,6 +562,7 @@ public class USManager : MonoBehaviour {
 			list[k] = list[n];
 			list[n] = value;
 		}
+		provider.Dispose();
 	}
 
 	public void LoadTheme(string scene){
@@ -612,7 +620,9 @@ public class USManager : MonoBehaviour {
 		{
 			//never shown, set now
 			lastShownAddTime = getSecondsSinceEpoch();
-		}else if (getSecondsSinceEpoch()  - lastShownAddTime > showAddInterval){
+		}else if (!waitingForAd && getSecondsSinceEpoch()  - lastShownAddTime > showAddInterval){
+			// One ad waits at a time: restarts while it waits start no other.
+			waitingForAd = true;
 			StartCoroutine(ShowAdCR());
 		}
 	}
@@ -625,5 +635,6 @@ public class USManager : MonoBehaviour {
 		UnityEngine.Advertisements.Advertisement.Show();
 		USData.instance.IncrCounter("showAd");
 		lastShownAddTime = getSecondsSinceEpoch();
+		waitingForAd = false;
 	}
 }

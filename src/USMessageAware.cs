@@ -11,6 +11,11 @@ public class USMessageAware : MonoBehaviour {
 		USEventManager.StartListening ("info", OnMessage);
 	}
 
+	void OnDestroy () {
+		USEventManager.StopListening ("error", OnMessage);
+		USEventManager.StopListening ("info", OnMessage);
+	}
+
 	private void OnMessage (object message) {
 		GetComponent<Text> ().text = "" + message;
 	}

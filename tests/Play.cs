@@ -26,6 +26,7 @@ public static class Play {
 		FB.standInUserId = Guid.NewGuid().ToString("N");
 		FB.standInCancelsLogin = false;
 		FB.Canvas.completesPayments = false;
+		UnityEngine.Advertisements.Advertisement.standInReady = true;
 		Engine.log = line => { lock (log) log.Add(line); };
 		return Game.Start(url ?? Server, data ?? NewData(), platform);
 	}

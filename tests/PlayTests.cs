@@ -174,6 +174,15 @@ public class PlayTests {
 		game.Do("click restart button");
 		Assert.True(game.Until(() => Play.Logged("Winning shuffle result") && !Manager.dealing));
 		Assert.Single(Game.Cards(Game.Pile("pile0")));
+		game.Do("click restart button");
+		Assert.True(game.Until(() => Play.Log("Winning shuffle result").Length == 2 && Manager.dealt));
+		game.Do("click restart button");
+		Assert.True(game.Until(() => Play.Log("Winning shuffle result").Length == 3));
+		game.Advance(2);
+		List<USAnimatableCard> laid = USLayout.instance.allContainers.SelectMany(Game.Cards).ToList();
+		Assert.Equal(new[] { 52, 52 }, new[] { laid.Count, laid.Distinct().Count() });
+		Assert.Equal(0, Manager.score);
+		Assert.Empty(Play.Errors());
 
 		string[] shuffle = Manager.allCards.Select(c => (int)c.card.face + ":" + (int)c.card.value).Reverse().ToArray();
 		Play.SendScore(server, string.Join(",", shuffle));

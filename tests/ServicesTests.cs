@@ -93,8 +93,14 @@ public class ServicesTests {
 		FieldInfo lastShown = typeof(USManager).GetField("lastShownAddTime", BindingFlags.Instance | BindingFlags.NonPublic);
 		lastShown.SetValue(USManager.instance, USManager.instance.getSecondsSinceEpoch() - 61);
 		int sent = Play.Log("Sent metric").Length;
+		UnityEngine.Advertisements.Advertisement.standInReady = false;
 		game.Do("click restart button");
-		Assert.True(game.Until(() => Play.Logged("Advertisement shown") && Play.Log("Sent metric").Length == sent + 2));
+		game.Do("click restart button");
+		game.Advance(1);
+		UnityEngine.Advertisements.Advertisement.standInReady = true;
+		Assert.True(game.Until(() => Play.Logged("Advertisement shown") && Play.Log("Sent metric").Length == sent + 3));
+		game.Advance(1);
+		Assert.Single(Play.Log("Advertisement shown"));
 		Assert.Equal(2, Play.Count("showAd"));
 
 		game = FacebookLogin(Play.NewData(), Guid.NewGuid().ToString("N"));

@@ -58,6 +58,9 @@ public class SettingsTests {
 		Assert.Equal("Flag cs", buttons[2].GetComponent<Image>().sprite.name);
 		Text title = GameObject.Find("Themes Title").GetComponent<Text>();
 		Assert.Equal("Themes", title.text);
+		game.Do("click settings button");
+		UnityEngine.Object.Destroy(GameObject.Find("Settings Title"));
+		game.Do("click close settings");
 
 		game.Do("click Français");
 		Assert.Equal("Thèmes", title.text);
@@ -78,6 +81,8 @@ public class SettingsTests {
 		Assert.Equal(layout.cardWidth, Pile("pile1").x - Pile("pile0").x, 3);
 		Transform card = Play.Card("AH").transform.Find("Card");
 		Assert.Equal(layout.cardWidth * 0.95f, card.localScale.x, 3);
+		game.Do("screen 1200 1200 Portrait");
+		Assert.Equal(Pile("pile0").x, Pile("stack").x);
 		float portraitWidth = layout.cardWidth;
 
 		game.Do("screen 1920 1080 LandscapeLeft");
@@ -87,6 +92,7 @@ public class SettingsTests {
 		Assert.NotEqual(portraitWidth, layout.cardWidth);
 		Assert.Equal(layout.cardWidth, Pile("pile1").x - Pile("pile0").x, 3);
 		Assert.Equal(layout.cardWidth * 9, Pile("hearts").x - Pile("stack").x, 3);
+		Assert.Equal(layout.cardWidth * 1.5f, Pile("pile0").x - Pile("stack").x, 3);
 		Assert.Equal(Pile("stack").z, Pile("hearts").z, 3);
 		Assert.Equal(layout.cardWidth * 0.95f, card.localScale.x, 3);
 	}

@@ -37,6 +37,7 @@ public class ThemeTests {
 		game.Do("click theme 2");
 		Assert.True(USManager.instance.uiBuyThemeWindow.gameObject.activeSelf);
 		Assert.Equal("Ocean", USManager.instance.uiBuyThemeWindow.nameText.text);
+		UnityEngine.Object.Destroy(GameObject.Find("Theme 3"));
 
 		game.Do("click theme 1");
 		Assert.True(game.Until(() => !USManager.instance.dealing));

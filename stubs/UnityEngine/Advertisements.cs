@@ -1,8 +1,10 @@
-// Stand-in for Unity Ads (an ad service, not rebuilt): always initialized and ready; Show only logs.
+// Stand-in for Unity Ads (an ad service, not rebuilt): always initialized, ready unless a test sets
+// standInReady to false; Show only logs.
 namespace UnityEngine.Advertisements {
 	public static class Advertisement {
+		public static bool standInReady = true;
 		public static bool isInitialized { get { return true; } }
-		public static bool IsReady() { return true; }
+		public static bool IsReady() { return standInReady; }
 		public static void Show() { Debug.Log("Advertisement shown"); }
 	}
 }

@@ -11,6 +11,7 @@ namespace UnityEngine {
 	public sealed class Coroutine {
 		internal MonoBehaviour owner;
 		internal IEnumerator routine;
+		internal string methodName;
 		internal int frame;
 		internal bool done;
 	}
@@ -72,7 +73,7 @@ namespace UnityEngine {
 			foreach (string message in new[] { "FixedUpdate", "Update" })
 				foreach (MonoBehaviour b in live) if (b.started && Running(b)) Call(b, message);
 			foreach (Coroutine co in coroutines.ToArray()) {
-				if (co.owner.destroyed || !co.owner.gameObject.activeInHierarchy) co.done = true;
+				if (co.owner.destroyed || !co.owner.go.activeInHierarchy) co.done = true;
 				if (!co.done && co.frame != Time.frameCount && !Waiting(co.routine.Current)) Step(co);
 			}
 			coroutines.RemoveAll(c => c.done);
@@ -82,7 +83,7 @@ namespace UnityEngine {
 			foreach (Object o in dead) Kill(o);
 		}
 
-		static bool Running(MonoBehaviour b) { return b.awoken && b.enabled && !b.destroyed && b.gameObject.activeInHierarchy; }
+		static bool Running(MonoBehaviour b) { return b.awoken && b.enabled && !b.destroyed && b.go.activeInHierarchy; }
 
 		internal static IEnumerable<Component> Live() {
 			return objects.Where(g => !g.asset && !g.destroyed).SelectMany(g => g.components.ToArray());
@@ -99,7 +100,7 @@ namespace UnityEngine {
 				b.awoken = true;
 				Call(b, "Awake");
 			}
-			foreach (Transform child in g.transform.children.ToArray()) Awake(child.gameObject);
+			foreach (Transform child in g.transform.children.ToArray()) Awake(child.go);
 		}
 
 		/// <summary>Calls a message of the script, private or inherited, logging what it throws.</summary>
@@ -149,15 +150,22 @@ namespace UnityEngine {
 			Component c = o as Component;
 			if (g != null) {
 				foreach (GameObject part in g.Tree().ToArray()) {
-					foreach (Component component in part.components) component.destroyed = true;
+					foreach (Component component in part.components.ToArray()) Destroyed(component);
 					part.destroyed = true;
 					objects.Remove(part);
 				}
 				g.transform.SetParent(null, false);
 			} else if (c != null) {
-				c.gameObject.components.Remove(c);
+				Destroyed(c);
+				c.go.components.Remove(c);
 			}
 			o.destroyed = true;
+		}
+
+		/// <summary>OnDestroy reaches a script that was awake, then the component counts as destroyed.</summary>
+		static void Destroyed(Component c) {
+			if (c is MonoBehaviour && ((MonoBehaviour)c).awoken) Call(c, "OnDestroy");
+			c.destroyed = true;
 		}
 
 		/// <summary>

@@ -40,6 +40,7 @@ namespace UnityEngine.Networking {
 		public static UnityWebRequest Post(string uri, string postData) {
 			return new UnityWebRequest(uri, HttpMethod.Post, new StringContent(Uri.EscapeDataString(postData ?? ""), Encoding.UTF8, "application/x-www-form-urlencoded"));
 		}
+		public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
 		public static UnityWebRequest Put(string uri, string bodyData) {
 			return new UnityWebRequest(uri, HttpMethod.Put, new ByteArrayContent(Encoding.UTF8.GetBytes(bodyData)));
 		}

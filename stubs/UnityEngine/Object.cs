@@ -81,18 +81,24 @@ namespace UnityEngine {
 		}
 	}
 
+	/// <summary>As in Unity, a destroyed component's object, transform and components can't be reached.</summary>
+	public class MissingReferenceException : Exception {
+		public MissingReferenceException(Object o) : base("The object of type '" + o.GetType().Name + "' has been destroyed but you are still trying to access it.") { }
+	}
+
 	public class Component : Object {
 		[NonSerialized] internal GameObject go;
-		public GameObject gameObject { get { return go; } }
-		public Transform transform { get { return go.transform; } }
+		GameObject live { get { if (destroyed) throw new MissingReferenceException(this); return go; } }
+		public GameObject gameObject { get { return live; } }
+		public Transform transform { get { return live.transform; } }
 		public string tag { get { return go.tag; } set { go.tag = value; } }
 		public override string name { get { return go.name; } set { go.name = value; } }
 
-		public T GetComponent<T>() { return go.GetComponent<T>(); }
-		public T GetComponentInChildren<T>() { return go.GetComponentInChildren<T>(); }
-		public T[] GetComponentsInChildren<T>() { return go.GetComponentsInChildren<T>(); }
-		public T GetComponentInParent<T>() { return go.GetComponentInParent<T>(); }
-		public T[] GetComponentsInParent<T>() { return go.GetComponentsInParent<T>(); }
+		public T GetComponent<T>() { return live.GetComponent<T>(); }
+		public T GetComponentInChildren<T>() { return live.GetComponentInChildren<T>(); }
+		public T[] GetComponentsInChildren<T>() { return live.GetComponentsInChildren<T>(); }
+		public T GetComponentInParent<T>() { return live.GetComponentInParent<T>(); }
+		public T[] GetComponentsInParent<T>() { return live.GetComponentsInParent<T>(); }
 		public bool CompareTag(string t) { return go.tag == t; }
 	}
 
@@ -103,8 +109,17 @@ namespace UnityEngine {
 	public class MonoBehaviour : Behaviour {
 		[NonSerialized] internal bool awoken, started;
 
-		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.Start(this, routine); }
-		public Coroutine StartCoroutine(string methodName) { return StartCoroutine((IEnumerator)Engine.Call(this, methodName)); }
+		public Coroutine StartCoroutine(IEnumerator routine) {
+			if (destroyed) throw new MissingReferenceException(this);
+			return Engine.Start(this, routine);
+		}
+		public Coroutine StartCoroutine(string methodName) {
+			Coroutine co = StartCoroutine((IEnumerator)Engine.Call(this, methodName));
+			co.methodName = methodName;
+			return co;
+		}
+		/// <summary>Stops this script's coroutines that were started by the method's name.</summary>
+		public void StopCoroutine(string methodName) { Engine.coroutines.ForEach(c => c.done |= c.owner == this && c.methodName == methodName); }
 		public void StopAllCoroutines() { Engine.coroutines.ForEach(c => c.done |= c.owner == this); }
 		public static void print(object message) { Debug.Log(message); }
 	}
@@ -136,7 +151,7 @@ namespace UnityEngine {
 			parentTransform = newParent;
 			if (newParent != null) newParent.children.Add(this);
 			if (worldPositionStays) position = world;
-			Engine.Awake(gameObject);
+			Engine.Awake(go);
 		}
 
 		public Transform Find(string childName) { return children.FirstOrDefault(c => c.name == childName); }

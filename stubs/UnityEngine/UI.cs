@@ -18,13 +18,13 @@ namespace UnityEngine.Events {
 
 	public class UnityEvent : UnityEventBase {
 		public void AddListener(UnityAction call) { calls.Add(call); }
-		public void RemoveListener(UnityAction call) { calls.Remove(call); }
+		public void RemoveListener(UnityAction call) { calls.RemoveAll(c => c.Equals(call)); }
 		public void Invoke() { foreach (UnityAction call in calls.ToArray()) call(); }
 	}
 
 	public class UnityEvent<T0> : UnityEventBase {
 		public void AddListener(UnityAction<T0> call) { calls.Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { calls.Remove(call); }
+		public void RemoveListener(UnityAction<T0> call) { calls.RemoveAll(c => c.Equals(call)); }
 		public void Invoke(T0 arg0) { foreach (UnityAction<T0> call in calls.ToArray()) call(arg0); }
 	}
 }
@@ -50,7 +50,12 @@ namespace UnityEngine.UI {
 
 	public class Button : UIBehaviour {
 		public class ButtonClickedEvent : UnityEvent { }
-		public bool interactable = true;
+		[SerializeField] bool canInteract = true;
+		/// <summary>As in Unity, a destroyed button can't be set.</summary>
+		public bool interactable {
+			get { return canInteract; }
+			set { if (destroyed) throw new MissingReferenceException(this); canInteract = value; }
+		}
 		public ButtonClickedEvent onClick = new ButtonClickedEvent();
 	}
 

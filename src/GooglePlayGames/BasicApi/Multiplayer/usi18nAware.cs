@@ -19,6 +19,10 @@ public class USi18nAware : MonoBehaviour {
 
 	}
 
+	void OnDestroy(){
+		USEventManager.StopListening ("LangChanged", OnLangChanged);
+	}
+
 	void OnLangChanged(){
 
 		Text textComponent = GetComponent<Text>();
