@@ -74,7 +74,7 @@ public class USAnimatableCard : MonoBehaviour {
 		// lerp to a transform
 		if (lerpToTransform) {
 			if (Time.time - duration > lerpStartTime) {
-				transform.transform.position = lerpToTransformTarget.transform.position;
+				transform.position = lerpToTransformTarget.position;
 			} else {
 				transform.position = Vector3.Lerp(transform.position, lerpToTransformTarget.position, (Time.time - lerpStartTime) / duration);
 			}

@@ -931,10 +931,10 @@ public class USData : MonoBehaviour {
     public void OnFBPurchase(IPayResult result) {
         Application.ExternalCall("recuperaFocus");
         if (result.Error != null) {
-            Debug.Log(("Error processing payment:")+(result));
+            Debug.Log("Error processing payment:" + result);
             USEventManager.TriggerEvent("info", result.RawResult);
         } else {
-            Debug.Log(("Got successful purchase response from Facebook, still need to validate against backend: ")+(result));
+            Debug.Log("Got successful purchase response from Facebook, still need to validate against backend: " + result);
             if (result.Cancelled) {
                 Debug.Log("Cancelled");
             } else {

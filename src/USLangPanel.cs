@@ -14,7 +14,7 @@ public class USLangPanel : MonoBehaviour {
 
 		foreach (LangPack lp in langs) {
 			
-			USLangButton button = (USLangButton)Instantiate (langButtonPrefab);
+			USLangButton button = Instantiate (langButtonPrefab);
 			button.langWindow = langWindow;
 			button.lang = lp.code;
 			// Setting parent directly keeps world scale, so scale is reset to 1 afterwards.

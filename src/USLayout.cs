@@ -52,7 +52,7 @@ public class USLayout : USCameraAware
 
 	USDynamicContainer CreateContainer (string name, string tag)
 	{
-		USDynamicContainer dc = (USDynamicContainer)Instantiate (dynamicContainerPrefab);
+		USDynamicContainer dc = Instantiate (dynamicContainerPrefab);
 		dc.transform.parent = sceneRoot.transform;
 		dc.name = name;
 		dc.tag = tag;

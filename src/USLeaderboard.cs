@@ -40,7 +40,7 @@ public class USLeaderboard : MonoBehaviour {
 		int counter = 0;
 
 		foreach (LeaderboardEntryDto entry in leaderboard.entries){
-			SLLeaderboardEntry lbe = (SLLeaderboardEntry)Instantiate(entryPrefab);
+			SLLeaderboardEntry lbe = Instantiate(entryPrefab);
 			lbe.transform.parent = this.transform;
 			lbe.transform.localScale = new Vector3(1,1,1);
 			lbe.transform.localPosition = Vector3.zero;

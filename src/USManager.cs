@@ -215,7 +215,7 @@ public class USManager : MonoBehaviour {
 				}else{
 					List<USAnimatableCard> sortedShuffle = new List<USAnimatableCard>();
 					Debug.Log("Shuffling winning shuffle");
-					string[] cards = (winningShuffle.shuffle).Split(',');
+					string[] cards = winningShuffle.shuffle.Split(',');
 					//stream of pre generated cards		
 					foreach(string card in cards){
 						
@@ -434,7 +434,7 @@ public class USManager : MonoBehaviour {
 								card.card.DropFoundation();
 								// The delay shrinks as the foundations fill: 0.4s at 0 cards, 0.2s
 								// at 26, near 0 at 51.
-								yield return new WaitForSeconds(0.4f * (1f -(float)numCardsOnFoundation/ 52f ));
+								yield return new WaitForSeconds(0.4f * (1f - numCardsOnFoundation / 52f));
 								// After one card moves, go on to the next column rather than
 								// trying more foundations.
 								break;

@@ -31,7 +31,7 @@ public class USStats : MonoBehaviour {
 		ScoresDto scoresDto = (ScoresDto)dto;
 		int i = 0;
 		foreach(ScoreDto scoreDto in scoresDto.scores){
-			SLScoreEntry entry = Instantiate(entryPrefab) as SLScoreEntry;
+			SLScoreEntry entry = Instantiate(entryPrefab);
 			entry.transform.parent = this.transform;
 			entry.transform.localScale = new Vector3(1,1,1);
 			entry.transform.localPosition = Vector3.zero;
