@@ -22,8 +22,7 @@ public class USConstants : MonoBehaviour
         {
             // DateTime.UtcNow is measured against a midnight 1970-01-01 base to give Unix time.
             System.TimeSpan ts = (System.DateTime.UtcNow - new System.DateTime(1970, 1, 1));
-            int unixTime = (int)ts.TotalSeconds;
-            return unixTime;
+            return (int)ts.TotalSeconds;
         }
     }
 

@@ -909,12 +909,11 @@ public class USData : MonoBehaviour {
     void FBStartPurchase(FBPurchaseDto dto, int quantity) {
         USEventManager.TriggerEvent("info", USi18n.instance.GetValue("info.buy.theme.fbstarted"));
         Debug.Log("Starting facebook purchase");
-        var amount = quantity;
         FacebookDelegate<IPayResult> callback = OnFBPurchase;
         FB.Canvas.Pay(
             serverInfo.fbSecureCanvasBaseUrl + prefix + "fbproducts/coins",
             "purchaseitem",
-            amount,
+            quantity,
             null,
             null,
             dto.requestId, 

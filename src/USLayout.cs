@@ -236,7 +236,6 @@ public class USLayout : USCameraAware
 		for (int col = 0; col < cols; col++) {
 			float xpos = cardWidth / 2f + bottomLeft.x + (col * cardWidth) + sidePadding / 2f;
 
-			float zpos = topRight.z - tabheight / 2f - cardHeight;
 			float zpos2 = topRight.z - (cardHeight * 3f / 2f);
 
 			USDynamicContainer dc = tableau [col];
@@ -285,12 +284,10 @@ public class USLayout : USCameraAware
 		// foundations away from the piles.
 		sidePadding = (width - (cardWidth * (cols + 4)));
 
-		float y0 = height;
 		for (int col = 0; col < cols; col++) {
 			// Tableau piles start after the two left columns.
 			float xpos = bottomLeft.x + (col + 2) * cardWidth;
 
-			float zpos1 = topRight.z;
 			float zpos2 = topRight.z;
 
 			USDynamicContainer dc = tableau [col];

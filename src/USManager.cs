@@ -104,14 +104,9 @@ public class USManager : MonoBehaviour {
 		USEventManager.StartListening("RecycleWaste", OnRecycleWaste);
 		USEventManager.StartListening("Undo", OnUndo);
 
-		// Neither z nor shaderFaces is read after the loop, so nothing depends on them.
-		int z = 0;
-		List<List<USFace>> shaderFaces = new List<List<USFace>>();
 		//create animatable card
 		foreach (USFace face in Enum.GetValues(typeof(USFace))){
-			List<USFace> shaderFace = new List<USFace>(); //sub face
 			foreach (USValue value in Enum.GetValues(typeof(USValue))){
-				z++;
 				USAnimatableCard ac = Instantiate(animatableCardPrefab);
 				ac.name = "Animatable Card";
 				USCard card = ac.GetComponentInChildren<USCard>();
@@ -604,8 +599,7 @@ public class USManager : MonoBehaviour {
 	public int getSecondsSinceEpoch() {
 		TimeSpan t = DateTime.UtcNow - new DateTime(1970, 1, 1);
 		// The int cast holds seconds until early 2038, after which it overflows.
-		int secondsSinceEpoch = (int)t.TotalSeconds;    
-		return secondsSinceEpoch;
+		return (int)t.TotalSeconds;
 	}
 
 	public void ShowAd(){
