@@ -166,7 +166,7 @@ public class USData : MonoBehaviour {
         Application.OpenURL("market://details?id=za.co.elralix.solitairelounge");
         IncrCounter("openPlayStore");
         if (completeCallToAction)
-            CompleteCallToAction("PLAY_STORE_REVIEW");
+            CompleteCallToAction(USConstants.CALL_TO_ACTION_PLAY_STORE_REVIEW);
     }
 
     public int GetUserLevel() {
@@ -882,7 +882,7 @@ public class USData : MonoBehaviour {
             FB.Mobile.AppInvite(new System.Uri("https://fb.me/YOUR_APP_LINK_ID"), new System.Uri(staticContent + "sharing/" + GetValue("lang") + "/ShareGame.png"), delegate (IAppInviteResult result) {
                 if (result.Error == null && !result.Cancelled) {
                     IncrCounter("appInvite");
-                    CompleteCallToAction("FB_ANDROID_APP_INVITE"); 
+                    CompleteCallToAction(USConstants.CALL_TO_ACTION_INVITE_FB_FRIENDS); 
                 }
             });            
         }

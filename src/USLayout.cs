@@ -189,7 +189,7 @@ public class USLayout : USCameraAware
 		}
 
 		// Leftover width, split evenly on both sides to centre the seven columns.
-		sidePadding = (width - (cardWidth * 7f));
+		sidePadding = (width - (cardWidth * cols));
 
 		for (int col = 0; col < cols; col++) {
 
@@ -320,24 +320,24 @@ public class USLayout : USCameraAware
 					
 				// Foundations move past the left two columns and the seven piles, and up three
 				// card heights so the four of them (col 3 to 6) start at the top.
-				xpos = xpos + cardWidth * 2 + 7 * cardWidth;
+				xpos = xpos + cardWidth * 2 + cols * cardWidth;
 				zpos = zpos + cardHeight*3;
 					
 
 				break;
 			case 4:
 				thisDC = spades;
-				xpos = xpos + cardWidth * 2 + 7 * cardWidth;
+				xpos = xpos + cardWidth * 2 + cols * cardWidth;
 				zpos = zpos + cardHeight*3;
 				break;
 			case 5:
 				thisDC = diamonds;
-				xpos = xpos + cardWidth * 2 + 7 * cardWidth;
+				xpos = xpos + cardWidth * 2 + cols * cardWidth;
 				zpos = zpos + cardHeight*3;
 				break;
 			case 6:
 				thisDC = clubs;
-				xpos = xpos + cardWidth * 2 + 7 * cardWidth;
+				xpos = xpos + cardWidth * 2 + cols * cardWidth;
 				zpos = zpos + cardHeight*3;
 				break;
 			}
