@@ -188,14 +188,14 @@ public class USDynamicContainer : MonoBehaviour
 
 		public void Show (bool show)
 		{
-				placeHolder.gameObject.SetActive (show);
+				placeHolder.SetActive (show);
 		}
 
 		void Update ()
 		{
 				// We want to hide the placeholder if the stack is empty but we have cards in waste
 				if (tag == "Stack") {
-						placeHolder.gameObject.SetActive (HasCards () || USLayout.instance.waste.HasCards ());
+						placeHolder.SetActive (HasCards () || USLayout.instance.waste.HasCards ());
 				}
 				
 		}
@@ -330,9 +330,7 @@ public class USDynamicContainer : MonoBehaviour
 		public USAnimatableCard GetTopCard ()
 		{
 				if (HasCards ()) {
-						USAnimatableCard card = PeekCard ();
-
-						return card.GetComponent<USAnimatableCard> ();
+						return PeekCard ();
 				} else {
 						return null;
 				}
